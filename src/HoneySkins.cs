@@ -166,7 +166,7 @@ namespace HoneyMod
         /// Unity's Standard, then Sprites/Default. A load exception is swallowed and counts as a
         /// miss. The result is kept in a static, so the search repeats only while it is null.
         /// </summary>
-        private static Shader GetShader()
+        internal static Shader GetShader()
         {
             if (!(bool)shader)
             {
