@@ -71,6 +71,8 @@ namespace HoneyMod.Tests
 
         protected static float Lost(CharacterBody body) => body.maxHealth - body.healthComponent.health;
 
+        protected static readonly IEqualityComparer<float> Near = EqualityComparer<float>.Create((a, b) => Mathf.Abs(a - b) < 1e-3f, a => 0);
+
         protected static T[] Live<T>() where T : Component => UnityEngine.Object.FindObjectsOfType<T>();
 
         /// <summary>
