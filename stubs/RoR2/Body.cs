@@ -119,7 +119,6 @@ namespace RoR2
         private readonly Dictionary<BuffDef, float> buffTimers = new Dictionary<BuffDef, float>();
 
         public float maxHealth { get; private set; }
-        public float regen { get; private set; }
         public float damage { get; private set; }
         public float armor { get; private set; }
         public float moveSpeed { get; private set; }
@@ -167,7 +166,6 @@ namespace RoR2
             float levels = level - 1f;
             float oldMax = maxHealth;
             maxHealth = (baseMaxHealth + levelMaxHealth * levels) * (1f + args.healthMultAdd);
-            regen = baseRegen + levelRegen * levels;
             damage = (baseDamage + levelDamage * levels) * (1f + args.damageMultAdd);
             armor = baseArmor + args.armorAdd;
             moveSpeed = baseMoveSpeed * (1f + args.moveSpeedMultAdd);

@@ -19,7 +19,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine("[Info   : Unity Log] " + message);
         public static void LogWarning(object message) => Console.WriteLine("[Warning: Unity Log] " + message);
         public static void LogError(object message) => Console.WriteLine("[Error  : Unity Log] " + message);
     }
@@ -132,9 +131,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 }
 
