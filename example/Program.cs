@@ -75,7 +75,7 @@ namespace HoneyMod
                     return;
             }
 
-            if (!game.Honey && command != "show" && (command == "aim" || command == "move" || command == "press" || command == "damage" || command == "heal"))
+            if (!game.Honey && (command == "aim" || command == "move" || command == "press" || command == "damage" || command == "heal"))
             {
                 Console.WriteLine("Honey is not spawned; spawn first");
                 return;

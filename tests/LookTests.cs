@@ -58,8 +58,9 @@ namespace HoneyMod.Tests
                     HoneyGroup group = (HoneyGroup)figure.Groups[i];
                     Assert.Equal(group == HoneyGroup.Base || (palette.Groups & group) != 0, figure.Parts[i].gameObject.activeSelf);
                     Material material = figure.Parts[i].sharedMaterial;
-                    Assert.Equal(palette.Get((HoneyRole)figure.Roles[i]), material.color);
-                    Assert.Equal((HoneyRole)figure.Roles[i] == HoneyRole.Glow, material.IsKeywordEnabled("_EMISSION") && figure.Roles[i] != (int)HoneyRole.Eye);
+                    HoneyRole role = (HoneyRole)figure.Roles[i];
+                    Assert.Equal(palette.Get(role), material.color);
+                    Assert.Equal(role == HoneyRole.Glow || (role == HoneyRole.Eye && palette.EyeGlow), material.IsKeywordEnabled("_EMISSION"));
                 }
             }
         }

@@ -188,7 +188,6 @@ namespace RoR2.Projectile
             }.Fire();
             if (impactEffect)
                 EffectManager.SpawnEffect(impactEffect, new EffectData { origin = transform.position, scale = blastRadius }, true);
-            enabled = false;
             Destroy(gameObject);
         }
     }
