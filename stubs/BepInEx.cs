@@ -15,20 +15,18 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class BepInDependency : Attribute
     {
-        public BepInDependency(string DependencyGUID) { this.DependencyGUID = DependencyGUID; }
-
-        public string DependencyGUID { get; }
+        public BepInDependency(string DependencyGUID)
+        {
+        }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

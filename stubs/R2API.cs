@@ -21,13 +21,14 @@ namespace R2API
     }
 
     /// <summary>
-    /// Keeps everything added, in order, where the host can list it.
+    /// Keeps everything added, in order, where the host can list it; skill defs and families are
+    /// kept only so that a second add of one is refused.
     /// </summary>
     public static class ContentAddition
     {
         public static readonly List<Type> EntityStates = new List<Type>();
-        public static readonly List<SkillDef> SkillDefs = new List<SkillDef>();
-        public static readonly List<SkillFamily> SkillFamilies = new List<SkillFamily>();
+        private static readonly List<SkillDef> SkillDefs = new List<SkillDef>();
+        private static readonly List<SkillFamily> SkillFamilies = new List<SkillFamily>();
         public static readonly List<GameObject> Projectiles = new List<GameObject>();
         public static readonly List<GameObject> Effects = new List<GameObject>();
         public static readonly List<BuffDef> BuffDefs = new List<BuffDef>();
@@ -107,7 +108,6 @@ namespace R2API
             def.name = skin.Name;
             def.nameToken = skin.NameToken;
             def.icon = skin.Icon;
-            def.rootObject = skin.RootObject;
             return def;
         }
 

@@ -20,7 +20,7 @@ namespace HoneyMod.Tests
             Assert.Equal(Figure(HoneyPlugin.HoneyBody).Parts.Length, figure.Parts.Length);
             Assert.All(figure.Parts, p => Assert.Same(honey.transform, p.transform.root));
             Renderer[] originals = figure.GetComponent<HoneyModelHider>().Originals;
-            Assert.Equal(2, originals.Length);
+            Assert.Equal(figure.GetComponentsInChildren<Renderer>(true).Except(figure.Parts), originals);
             Assert.All(originals, r => Assert.True(r.forceRenderingOff && r.transform.root == honey.transform));
         }
 

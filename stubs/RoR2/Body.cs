@@ -56,7 +56,6 @@ namespace RoR2
     {
         public string nameToken;
         public Sprite icon;
-        public GameObject rootObject;
     }
 
     public class SurvivorDef : ScriptableObject
@@ -242,7 +241,7 @@ namespace RoR2
 
         /// <summary>
         /// A crit doubles the damage and armor scales it by 100 / (100 + armor): 60 against 50
-        /// armor takes 40. The force pushes the body's motor or rigidbody.
+        /// armor takes 40. The force pushes the body's motor.
         /// </summary>
         public void TakeDamage(DamageInfo damageInfo)
         {
@@ -253,9 +252,7 @@ namespace RoR2
             health = Mathf.Max(health - amount, 0f);
 
             CharacterMotor motor = GetComponent<CharacterMotor>();
-            Rigidbody rigidbody = GetComponent<Rigidbody>();
             if (motor) motor.velocity += damageInfo.force / motor.mass;
-            else if (rigidbody && !rigidbody.isKinematic) rigidbody.velocity += damageInfo.force / rigidbody.mass;
 
             GlobalEventManager.ServerDamageDealt(new DamageReport(this, damageInfo, before - health));
         }

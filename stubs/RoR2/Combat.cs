@@ -71,7 +71,7 @@ namespace RoR2
 
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear }
+        public enum FalloffModel { None }
 
         public GameObject attacker;
         public GameObject inflictor;
@@ -90,8 +90,7 @@ namespace RoR2
         /// <summary>
         /// Every health component with a hurtbox within radius takes one hit, unless it is on
         /// the blast's team or, with NeverHitSelf, is the attacker. The force pushes away from
-        /// the centre, plus bonusForce. Linear falloff scales damage and push down to 0 at the
-        /// edge.
+        /// the centre, plus bonusForce.
         /// </summary>
         public void Fire()
         {
@@ -102,15 +101,14 @@ namespace RoR2
                 HealthComponent health = hurtBox ? hurtBox.healthComponent : null;
                 if (!health || hurtBox.teamIndex == teamIndex || !hit.Add(health)) continue;
                 if (attackerFiltering == AttackerFiltering.NeverHitSelf && health.gameObject == attacker) continue;
-                float scale = falloffModel == FalloffModel.Linear ? 1f - Mathf.Clamp01(collider.Distance(position) / radius) : 1f;
                 health.TakeDamage(new DamageInfo
                 {
                     attacker = attacker,
                     inflictor = inflictor,
-                    damage = baseDamage * scale,
+                    damage = baseDamage,
                     crit = crit,
                     position = hurtBox.transform.position,
-                    force = (hurtBox.transform.position - position).normalized * (baseForce * scale) + bonusForce,
+                    force = (hurtBox.transform.position - position).normalized * baseForce + bonusForce,
                     procCoefficient = procCoefficient,
                     damageType = damageType
                 });
@@ -120,11 +118,12 @@ namespace RoR2
 
     /// <summary>
     /// Finds the main hurtboxes of living bodies on the wanted teams, within a distance and an
-    /// angle off searchDirection, optionally in clear sight of the world.
+    /// angle off searchDirection, optionally in clear sight of the world, the one nearest the
+    /// direction first.
     /// </summary>
     public class BullseyeSearch
     {
-        public enum SortMode { None, Distance, Angle }
+        public enum SortMode { Angle }
 
         public TeamMask teamMaskFilter;
         public bool filterByLoS = true;
@@ -132,7 +131,7 @@ namespace RoR2
         public Vector3 searchDirection;
         public float maxDistanceFilter = float.PositiveInfinity;
         public float maxAngleFilter = 180f;
-        public SortMode sortMode = SortMode.Distance;
+        public SortMode sortMode;
 
         private List<HurtBox> candidates = new List<HurtBox>();
 
@@ -141,9 +140,8 @@ namespace RoR2
             IEnumerable<HurtBox> found = UnityEngine.Object.FindObjectsOfType<CharacterBody>()
                 .Where(b => b.healthComponent && b.healthComponent.alive && b.teamComponent && teamMaskFilter.HasTeam(b.teamComponent.teamIndex))
                 .Select(b => b.GetComponentInChildren<HurtBox>())
-                .Where(h => h && InReach(h.transform.position));
-            if (sortMode == SortMode.Distance) found = found.OrderBy(h => Vector3.Distance(searchOrigin, h.transform.position));
-            if (sortMode == SortMode.Angle) found = found.OrderBy(h => Vector3.Angle(searchDirection, h.transform.position - searchOrigin));
+                .Where(h => h && InReach(h.transform.position))
+                .OrderBy(h => Vector3.Angle(searchDirection, h.transform.position - searchOrigin));
             candidates = found.ToList();
         }
 

@@ -29,7 +29,6 @@ namespace RoR2.Projectile
                 projectileDamage.damage = damage;
                 projectileDamage.force = force;
                 projectileDamage.crit = crit;
-                projectileDamage.damageColorIndex = damageColorIndex;
             }
             ProjectileSimple simple = projectile.GetComponent<ProjectileSimple>();
             if (simple && speedOverride >= 0f) simple.desiredForwardSpeed = speedOverride;
@@ -100,7 +99,6 @@ namespace RoR2.Projectile
         public float damage;
         public float force;
         public bool crit;
-        public DamageColorIndex damageColorIndex;
         public DamageType damageType;
     }
 

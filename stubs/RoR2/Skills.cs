@@ -53,14 +53,7 @@ namespace RoR2
         {
             public Node(string name, bool isFolder, Node parent = null)
             {
-                this.name = name;
-                this.isFolder = isFolder;
-                this.parent = parent;
             }
-
-            public string name { get; }
-            public bool isFolder { get; }
-            public Node parent { get; }
         }
     }
 

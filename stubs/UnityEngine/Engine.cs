@@ -14,7 +14,6 @@ namespace UnityEngine
         /// </summary>
         public static float fixedDeltaTime = 0.02f;
         public static float deltaTime => fixedDeltaTime;
-        public static float time;
     }
 
     public static class Debug
@@ -40,12 +39,12 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Keeps every colour, number and keyword set on it, so they can be read back.
+    /// Keeps every colour and keyword set on it, so they can be read back; numbers are not read
+    /// back, so none are kept.
     /// </summary>
     public class Material : Object
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; }
@@ -55,7 +54,6 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
-            floats = new Dictionary<string, float>(source.floats);
             keywords = new HashSet<string>(source.keywords);
         }
 
@@ -69,8 +67,10 @@ namespace UnityEngine
 
         public void SetColor(string property, Color value) => colors[property] = value;
         public Color GetColor(string property) => colors.TryGetValue(property, out Color c) ? c : Color.clear;
-        public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out float f) ? f : 0f;
+        public void SetFloat(string property, float value)
+        {
+        }
+
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }

@@ -16,7 +16,7 @@ namespace UnityEngine
 
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube }
 
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Object
     {
@@ -68,34 +68,18 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A live copy of a prefab or scene object: it runs in the world and its components get
-        /// Awake once the whole copy is built.
+        /// A live copy of a prefab or scene object at the pose given: it runs in the world and its
+        /// components get Awake once the whole copy is built.
         /// </summary>
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Instantiate(original, new Pose(position, rotation));
-
-        private static T Instantiate<T>(T original, Pose? pose) where T : Object
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject source = original is Component c ? c.gameObject : (GameObject)(Object)original;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject copy = World.Copy(source, source.name + "(Clone)", false, map);
-            if (pose.HasValue)
-            {
-                copy.transform.position = pose.Value.position;
-                copy.transform.rotation = pose.Value.rotation;
-            }
+            copy.transform.position = position;
+            copy.transform.rotation = rotation;
             World.Wake(copy);
             return (T)map[original];
-        }
-
-        private struct Pose
-        {
-            public Vector3 position;
-            public Quaternion rotation;
-
-            public Pose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
         }
 
         /// <summary>
@@ -118,10 +102,6 @@ namespace UnityEngine
         /// </summary>
         internal bool asset;
         internal bool active = true;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
@@ -241,11 +221,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform ? parentTransform.root : this;
         public int childCount => children.Count;
@@ -285,11 +261,7 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentTransform ? Vector3.Scale(parentTransform.lossyScale, localScale) : localScale;
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
@@ -303,13 +275,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Turns by eulers degrees about the object's own axes (Self) or the world's.
+        /// Turns by eulers degrees about the object's own axes.
         /// </summary>
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.Euler(eulers);
-            else rotation = Quaternion.Euler(eulers) * rotation;
-        }
+        public void Rotate(Vector3 eulers, Space relativeTo) => localRotation = localRotation * Quaternion.Euler(eulers);
     }
 
     /// <summary>
@@ -330,7 +298,6 @@ namespace UnityEngine
         {
             for (int i = 0; i < frames; i++)
             {
-                Time.time += Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
                 Physics.Simulate(Time.fixedDeltaTime);
                 Broadcast("Update");

@@ -26,7 +26,6 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
         /// <summary>
         /// The point of the shape nearest to p; p itself when it lies inside.
@@ -101,7 +100,6 @@ namespace UnityEngine
         public Vector3 velocity;
         public bool useGravity = true;
         public bool isKinematic;
-        public float mass = 1f;
     }
 
     public static class Physics
