@@ -137,12 +137,12 @@ namespace RoR2
 
         public void RefreshCandidates()
         {
-            IEnumerable<HurtBox> found = UnityEngine.Object.FindObjectsOfType<CharacterBody>()
+            candidates = UnityEngine.Object.FindObjectsOfType<CharacterBody>()
                 .Where(b => b.healthComponent && b.healthComponent.alive && b.teamComponent && teamMaskFilter.HasTeam(b.teamComponent.teamIndex))
                 .Select(b => b.GetComponentInChildren<HurtBox>())
                 .Where(h => h && InReach(h.transform.position))
-                .OrderBy(h => Vector3.Angle(searchDirection, h.transform.position - searchOrigin));
-            candidates = found.ToList();
+                .OrderBy(h => Vector3.Angle(searchDirection, h.transform.position - searchOrigin))
+                .ToList();
         }
 
         private bool InReach(Vector3 point)
