@@ -158,25 +158,25 @@ namespace HoneyMod
 
         /// <summary>
         /// side is -1 for the left arm and +1 for the right. Goals are in world units around the
-        /// chest, so the hand goal is 0.35 ahead, 0.30 out and 0.10 down. Slerp by weight blends
+        /// chest, so the elbow goal is 0.35 ahead, 0.30 out and 0.10 down. Slerp by weight blends
         /// from the animated pose, and weight 0 leaves it untouched.
         /// </summary>
         private void PoseArm(Transform upper, Transform lower, Transform hand, float weight, float side, Vector3 fwd)
         {
             if (!(bool)chest || !(bool)upper || !(bool)lower || weight <= 0f) return;
             Vector3 right = Vector3.Cross(Vector3.up, fwd).normalized;
-            Vector3 handGoal = chest.position + fwd * 0.35f + right * side * 0.30f - Vector3.up * 0.10f;
-            Vector3 elbowGoal = chest.position + fwd * 0.15f + right * side * 0.10f;
+            Vector3 elbowGoal = chest.position + fwd * 0.35f + right * side * 0.30f - Vector3.up * 0.10f;
+            Vector3 handGoal = chest.position + fwd * 0.15f + right * side * 0.10f;
 
-            // Turns the upper bone so its child, lower, lies along the line toward handGoal.
+            // Turns the upper bone so its child, lower, lies along the line toward elbowGoal.
             Vector3 cur = lower.position - upper.position;
-            Vector3 tgt = handGoal - upper.position;
+            Vector3 tgt = elbowGoal - upper.position;
             upper.rotation = Quaternion.Slerp(upper.rotation, Quaternion.FromToRotation(cur, tgt) * upper.rotation, weight);
 
             if ((bool)hand)
             {
                 Vector3 cur2 = hand.position - lower.position;
-                Vector3 tgt2 = elbowGoal - lower.position;
+                Vector3 tgt2 = handGoal - lower.position;
                 lower.rotation = Quaternion.Slerp(lower.rotation, Quaternion.FromToRotation(cur2, tgt2) * lower.rotation, weight);
             }
         }

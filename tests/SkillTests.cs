@@ -197,14 +197,22 @@ namespace HoneyMod.Tests
             Assert.Equal(new[] { 156f, 16.8f, 9.1f }, new[] { honey.maxHealth, honey.damage, honey.moveSpeed }, Near);
             // 70 left, 36 more with the higher maximum, then 15% of 156.
             Assert.Equal(70f + 36f + 23.4f, honey.healthComponent.health, 3);
-            Transform chest = honey.GetComponent<ModelLocator>().modelTransform.GetComponentsInChildren<Transform>().First(t => t.name == "chest");
+            Transform[] bones = honey.GetComponent<ModelLocator>().modelTransform.GetComponentsInChildren<Transform>();
+            Transform chest = bones.First(t => t.name == "chest");
+            Transform[] hands = { bones.First(t => t.name == "hand.l"), bones.First(t => t.name == "hand.r") };
             float widest = 1f;
+            float[] nearest = { 9f, 9f };
             for (int i = 0; i < 46; i++)
             {
                 Seconds(0.02f);
                 widest = Mathf.Max(widest, chest.localScale.x);
+                // The arms take turns: one hand pounds the chest while the other holds out front.
+                float[] reach = hands.Select(h => Vector3.Distance(h.position, chest.position)).ToArray();
+                Assert.False(reach[0] < 0.25f && reach[1] < 0.25f);
+                nearest = new[] { Mathf.Min(nearest[0], reach[0]), Mathf.Min(nearest[1], reach[1]) };
             }
             Assert.InRange(widest, 1.03f, 1.04f);
+            Assert.All(nearest, d => Assert.InRange(d, 0f, 0.2f));
             Assert.Equal(1f, chest.localScale.x);
             Seconds(7.2f);
             Assert.Equal(new[] { 120f, 12f, 7f }, new[] { honey.maxHealth, honey.damage, honey.moveSpeed }, Near);
