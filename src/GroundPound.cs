@@ -27,7 +27,7 @@ namespace HoneyMod
                 Vector3 impact = base.characterBody.footPosition;
 
                 // With a burst effect, blast damage-only and play the burst instead of the stock boom.
-                bool hasBurst = (bool)HoneyPlugin.PoundBurstEffect;
+                bool hasBurst = HoneyPlugin.PoundBurstEffect;
                 // The last argument is the inverse of hasBurst, so DoBlast's own visual flag and
                 // the burst branch below never both ask for an effect.
                 HoneyPlugin.DoBlast(base.characterBody, impact, Radius, DamageCoefficient, 600f,

@@ -51,7 +51,7 @@ namespace HoneyMod
 
             ModelLocator locator = GetComponent<ModelLocator>();
             Transform model = locator ? locator.modelTransform : null;
-            if (!(bool)model) return;
+            if (!model) return;
 
             List<string> names = new List<string>();
             foreach (Transform t in model.GetComponentsInChildren<Transform>(true))
@@ -70,20 +70,20 @@ namespace HoneyMod
                     case "hand.r": handR = t; break;
                 }
             }
-            if ((bool)upperL && !(bool)lowerL) lowerL = FirstChild(upperL);
-            if ((bool)lowerL && !(bool)handL) handL = FirstChild(lowerL);
-            if ((bool)upperR && !(bool)lowerR) lowerR = FirstChild(upperR);
-            if ((bool)lowerR && !(bool)handR) handR = FirstChild(lowerR);
+            if (upperL && !lowerL) lowerL = FirstChild(upperL);
+            if (lowerL && !handL) handL = FirstChild(lowerL);
+            if (upperR && !lowerR) lowerR = FirstChild(upperR);
+            if (lowerR && !handR) handR = FirstChild(lowerR);
 
             // Captured once, so the pulse always scales from the rest scale.
-            if ((bool)chest) chestBaseScale = chest.localScale;
-            if (!(bool)chest || !(bool)upperL || !(bool)upperR)
+            if (chest) chestBaseScale = chest.localScale;
+            if (!chest || !upperL || !upperR)
                 Debug.LogWarning("[HoneyMod] Kol/gogus kemikleri bulunamadi. Kemikler: " + string.Join(", ", names));
         }
 
         private static Transform FirstChild(Transform t)
         {
-            if (!(bool)t || t.childCount <= 0) return null;
+            if (!t || t.childCount <= 0) return null;
             return t.GetChild(0);
         }
 
@@ -99,7 +99,7 @@ namespace HoneyMod
             if (timer >= duration)
             {
                 duration = 0f;
-                if ((bool)chest) chest.localScale = chestBaseScale;
+                if (chest) chest.localScale = chestBaseScale;
                 return;
             }
 
@@ -121,7 +121,7 @@ namespace HoneyMod
             float wR = blend * (!leftBeat ? Mathf.Lerp(ReadyPose, BeatPose, c) : ReadyPose);
 
             // While rushing, the arms are left to the rush pose, but the chest still pulses.
-            bool free = !(bool)rush || !rush.IsRushing;
+            bool free = !rush || !rush.IsRushing;
             Vector3 fwd = Forward();
             if (free)
             {
@@ -129,7 +129,7 @@ namespace HoneyMod
                 PoseArm(upperR, lowerR, handR, wR, 1f, fwd);
             }
             // The chest peaks at 1 + ChestPulse, which is 1.04 by default, at mid-beat.
-            if ((bool)chest) chest.localScale = chestBaseScale * (1f + ChestPulse * c * blend);
+            if (chest) chest.localScale = chestBaseScale * (1f + ChestPulse * c * blend);
 
             // Fires once per beat at phase 0.5, the peak of lift. beatsDone blocks repeats on
             // later frames.
@@ -163,7 +163,7 @@ namespace HoneyMod
         /// </summary>
         private void PoseArm(Transform upper, Transform lower, Transform hand, float weight, float side, Vector3 fwd)
         {
-            if (!(bool)chest || !(bool)upper || !(bool)lower || weight <= 0f) return;
+            if (!chest || !upper || !lower || weight <= 0f) return;
             Vector3 right = Vector3.Cross(Vector3.up, fwd).normalized;
             Vector3 elbowGoal = chest.position + fwd * 0.35f + right * side * 0.30f - Vector3.up * 0.10f;
             Vector3 handGoal = chest.position + fwd * 0.15f + right * side * 0.10f;
@@ -173,7 +173,7 @@ namespace HoneyMod
             Vector3 tgt = elbowGoal - upper.position;
             upper.rotation = Quaternion.Slerp(upper.rotation, Quaternion.FromToRotation(cur, tgt) * upper.rotation, weight);
 
-            if ((bool)hand)
+            if (hand)
             {
                 Vector3 cur2 = hand.position - lower.position;
                 Vector3 tgt2 = handGoal - lower.position;
@@ -183,7 +183,7 @@ namespace HoneyMod
 
         private void OnBeat(float side, Vector3 fwd)
         {
-            if (!BeatEffect || !(bool)HoneyPlugin.ExplosionEffect || !(bool)chest) return;
+            if (!BeatEffect || !HoneyPlugin.ExplosionEffect || !chest) return;
             Vector3 right = Vector3.Cross(Vector3.up, fwd).normalized;
             Vector3 position = chest.position + fwd * 0.30f + right * side * 0.10f;
             // The last argument false spawns the effect locally without sending it over the

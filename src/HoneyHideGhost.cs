@@ -22,7 +22,7 @@ namespace HoneyMod
         /// </summary>
         private void LateUpdate()
         {
-            if (done || !(bool)controller || !(bool)controller.ghost) return;
+            if (done || !controller || !controller.ghost) return;
             done = true;
 
             foreach (Renderer renderer in controller.ghost.GetComponentsInChildren<Renderer>())
@@ -44,8 +44,8 @@ namespace HoneyMod
         private void OnDestroy()
         {
             // Each entry is null-checked because the ghost's objects may already be destroyed.
-            foreach (Renderer renderer in hiddenRenderers) if ((bool)renderer) renderer.enabled = true;
-            foreach (Light light in hiddenLights) if ((bool)light) light.enabled = true;
+            foreach (Renderer renderer in hiddenRenderers) if (renderer) renderer.enabled = true;
+            foreach (Light light in hiddenLights) if (light) light.enabled = true;
         }
     }
 }

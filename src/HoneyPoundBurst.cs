@@ -28,9 +28,9 @@ namespace HoneyMod
         /// </summary>
         public static void EnsureMaterials()
         {
-            if (!(bool)dustMaterial)
+            if (!dustMaterial)
                 dustMaterial = new Material(HoneySkins.GetShader()) { name = "matHoneyPoundDust", color = new Color(0.62f, 0.52f, 0.38f, 0.8f) };
-            if (!(bool)ringMaterial)
+            if (!ringMaterial)
                 ringMaterial = new Material(HoneySkins.GetShader()) { name = "matHoneyPoundRing", color = new Color(0.85f, 0.74f, 0.52f, 0.9f) };
         }
 
@@ -41,7 +41,7 @@ namespace HoneyMod
         private void Start()
         {
             EffectComponent effect = GetComponent<EffectComponent>();
-            if ((bool)effect && effect.effectData != null) radius = effect.effectData.scale;
+            if (effect && effect.effectData != null) radius = effect.effectData.scale;
             EnsureMaterials();
             puff = Piece(PrimitiveType.Sphere, dustMaterial, out puffFade);
             ring = Piece(PrimitiveType.Cylinder, ringMaterial, out ringFade);
@@ -56,7 +56,7 @@ namespace HoneyMod
         {
             GameObject go = GameObject.CreatePrimitive(type);
             Collider col = go.GetComponent<Collider>();
-            if ((bool)col) DestroyImmediate(col);
+            if (col) DestroyImmediate(col);
             go.transform.SetParent(transform, false);
             fade = new Material(shared);
             go.GetComponent<MeshRenderer>().sharedMaterial = fade;
@@ -94,8 +94,8 @@ namespace HoneyMod
 
         private void OnDestroy()
         {
-            if ((bool)puffFade) Destroy(puffFade);
-            if ((bool)ringFade) Destroy(ringFade);
+            if (puffFade) Destroy(puffFade);
+            if (ringFade) Destroy(ringFade);
         }
     }
 }

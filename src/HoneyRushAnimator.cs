@@ -49,7 +49,7 @@ namespace HoneyMod
             bonesSearched = true;
 
             ModelLocator locator = GetComponent<ModelLocator>();
-            if (!(bool)locator || !(bool)locator.modelTransform) return;
+            if (!locator || !locator.modelTransform) return;
             Dictionary<string, Transform> byName = new Dictionary<string, Transform>();
             foreach (Transform t in locator.modelTransform.GetComponentsInChildren<Transform>(true))
                 byName[t.name.ToLowerInvariant()] = t;
@@ -57,7 +57,7 @@ namespace HoneyMod
             Transform Named(string key, Transform above)
             {
                 if (byName.TryGetValue(key, out Transform bone)) return bone;
-                return (bool)above && above.childCount > 0 ? above.GetChild(0) : null;
+                return above && above.childCount > 0 ? above.GetChild(0) : null;
             }
             upperL = Named("upper_arm.l", null);
             lowerL = Named("lower_arm.l", upperL);
@@ -92,11 +92,11 @@ namespace HoneyMod
         /// </summary>
         private void ReachDown(Transform upper, Transform lower, Transform hand, float side, float swing, Vector3 ahead)
         {
-            if (!(bool)upper || !(bool)lower) return;
+            if (!upper || !lower) return;
             Vector3 outward = Vector3.Cross(Vector3.up, ahead).normalized * side;
             Vector3 ground = upper.position + ahead * (Reach + swing) + outward * 0.1f - Vector3.up;
             Turn(upper, lower.position, ground);
-            if ((bool)hand) Turn(lower, hand.position, ground);
+            if (hand) Turn(lower, hand.position, ground);
         }
 
         private void Turn(Transform bone, Vector3 tip, Vector3 goal)

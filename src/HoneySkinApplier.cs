@@ -42,7 +42,7 @@ namespace HoneyMod
         private int ReadSkinIndex()
         {
             int index = -1;
-            if ((bool)skinController)
+            if (skinController)
             {
                 // The reflection lookup runs once per process, tries a property first and then a
                 // field of the same name, and is shared by all instances.
@@ -64,7 +64,7 @@ namespace HoneyMod
             }
 
             // If the controller gave nothing usable, it falls back to the body's skin index.
-            if (index < 0 && (bool)characterModel && (bool)characterModel.body)
+            if (index < 0 && characterModel && characterModel.body)
                 index = (int)characterModel.body.skinIndex;
             return index;
         }
@@ -79,7 +79,7 @@ namespace HoneyMod
             for (int i = 0; i < Parts.Length; i++)
             {
                 Renderer renderer = Parts[i];
-                if (!(bool)renderer) continue;
+                if (!renderer) continue;
                 // Group 0 means the part is always shown. Otherwise it shows when its bits share
                 // any bit with the palette's Groups.
                 bool active = Groups[i] == 0 || (Groups[i] & groups) != 0;

@@ -78,9 +78,9 @@ namespace HoneyMod
         /// </summary>
         public static void Setup()
         {
-            ModelLocator locator = (bool)HoneyPlugin.HoneyBody ? HoneyPlugin.HoneyBody.GetComponent<ModelLocator>() : null;
-            GameObject root = (bool)locator && (bool)locator.modelTransform ? locator.modelTransform.gameObject : null;
-            if (!(bool)root)
+            ModelLocator locator = HoneyPlugin.HoneyBody ? HoneyPlugin.HoneyBody.GetComponent<ModelLocator>() : null;
+            GameObject root = locator && locator.modelTransform ? locator.modelTransform.gameObject : null;
+            if (!root)
             {
                 Debug.LogWarning("[HoneyMod] Skinler eklenemedi: model bulunamadi.");
                 return;
@@ -106,12 +106,12 @@ namespace HoneyMod
             // Reuses an existing controller so its other settings stay intact, and adds one only
             // if none is present.
             ModelSkinController controller = root.GetComponent<ModelSkinController>();
-            if (!(bool)controller) controller = root.AddComponent<ModelSkinController>();
+            if (!controller) controller = root.AddComponent<ModelSkinController>();
             controller.skins = skinDefs;
 
             // The display model gets the same array, so a skin picked there has the same index on
             // the body.
-            if ((bool)HoneyPlugin.HoneyDisplay)
+            if (HoneyPlugin.HoneyDisplay)
             {
                 ModelSkinController[] others = HoneyPlugin.HoneyDisplay.GetComponentsInChildren<ModelSkinController>(true);
                 foreach (ModelSkinController other in others) other.skins = skinDefs;
@@ -129,7 +129,7 @@ namespace HoneyMod
             skin = Mathf.Clamp(skin, 0, Palettes.Length - 1);
             Material material = materials[skin, (int)role];
             // A destroyed material tests false here and is rebuilt.
-            if (!(bool)material)
+            if (!material)
             {
                 material = CreateMaterial(Palettes[skin], role);
                 materials[skin, (int)role] = material;
@@ -168,13 +168,13 @@ namespace HoneyMod
         /// </summary>
         internal static Shader GetShader()
         {
-            if (!(bool)shader)
+            if (!shader)
             {
                 try { shader = Addressables.LoadAssetAsync<Shader>("RoR2/Base/Shaders/HGStandard.shader").WaitForCompletion(); }
                 catch { shader = null; }
-                if (!(bool)shader) shader = Shader.Find("Hopoo Games/Deferred/Standard");
-                if (!(bool)shader) shader = Shader.Find("Standard");
-                if (!(bool)shader) shader = Shader.Find("Sprites/Default");
+                if (!shader) shader = Shader.Find("Hopoo Games/Deferred/Standard");
+                if (!shader) shader = Shader.Find("Standard");
+                if (!shader) shader = Shader.Find("Sprites/Default");
             }
             return shader;
         }
