@@ -28,7 +28,7 @@ namespace HoneyMod
             // 500 combined health (0.48) does. A dead body, or one without the passive, loses the
             // buff.
             bool wantBuff = HoneyPlugin.HasPassive(this.body, HoneyPlugin.ThickFurPassive) && this.body.healthComponent.alive
-                            && this.body.healthComponent.combinedHealthFraction < 0.5f;
+                            && this.body.healthComponent.combinedHealthFraction < HoneyPlugin.ThickFurThreshold;
             // The buff is added or removed only on a change, so the body holds at most the one
             // stack this controller adds.
             bool hasBuff = this.body.HasBuff(HoneyPlugin.ThickFurBuff);

@@ -18,9 +18,9 @@ namespace HoneyMod
             HoneyPlugin.HoneyBody.AddComponent<HoneyChestBeatAnimator>();
             HoneyPlugin.HoneyBody.AddComponent<HoneyRushAnimator>();
 
-            var banana = Paint("matHoneyBanana", new Color(1f, 0.84f, 0.2f));
+            var banana = Paint("matHoneyBanana", Yellow);
             var stem = Paint("matHoneyBananaStem", new Color(0.36f, 0.24f, 0.1f));
-            var wood = Paint("matHoneyBranch", new Color(0.45f, 0.3f, 0.16f));
+            var wood = Paint("matHoneyBranch", Brown);
             var leaf = Paint("matHoneyLeaf", new Color(0.3f, 0.62f, 0.22f));
             Banana(HoneyPlugin.BananaProjectile, banana, stem);
             Banana(HoneyPlugin.BananaTossProjectile, banana, stem);

@@ -438,9 +438,9 @@ namespace HoneyMod
 
                 if (ChestBeatBuff && sender.HasBuff(ChestBeatBuff))
                 {
-                    args.moveSpeedMultAdd += 0.3f;
-                    args.healthMultAdd += 0.3f;
-                    args.damageMultAdd += 0.4f;
+                    args.moveSpeedMultAdd += ChestBeat.MoveSpeedBonus;
+                    args.healthMultAdd += ChestBeat.HealthBonus;
+                    args.damageMultAdd += ChestBeat.DamageBonus;
                 }
 
                 if (ThickFurBuff && sender.HasBuff(ThickFurBuff))
@@ -662,7 +662,7 @@ namespace HoneyMod
         /// <summary>
         /// This default is overwritten by the value set on the prefab in CreateProjectiles.
         /// </summary>
-        public float Radius = 1.6f;
+        public float Radius = HoneyPlugin.BananaTossProximityRadius;
 
         private Projectile.ProjectileController controller;
         private Projectile.ProjectileDamage projectileDamage;

@@ -91,7 +91,7 @@ namespace HoneyMod
             {
                 HoneySkinPalette palette = Palettes[i];
                 // For example, the "MAGMA" key gives "YOURNAME_HONEY_SKIN_MAGMA_NAME".
-                string token = "YOURNAME_HONEY_SKIN_" + palette.TokenKey + "_NAME";
+                string token = HoneyPlugin.Prefix + "SKIN_" + palette.TokenKey + "_NAME";
                 LanguageAPI.Add(token, palette.DisplayName);
                 skinDefs[i] = Skins.CreateNewSkinDef(new SkinDefParamsInfo
                 {
