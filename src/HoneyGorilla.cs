@@ -417,7 +417,7 @@ namespace HoneyMod
             mr.sharedMaterial = HoneySkins.GetMaterial(SkinType.Normal, role);
             // Base always shows. Other groups show only if the Normal palette's group flags
             // include them. Hidden parts are still recorded below.
-            if (group != HoneyGroup.Base && (HoneySkins.Palettes[(int)SkinType.Normal].Groups & group) == 0)
+            if (group != HoneyGroup.Base && (HoneySkins.Palettes[SkinType.Normal].Groups & group) == 0)
                 go.SetActive(false);
             parts.Add(mr); partRoles.Add((int)role); partGroups.Add((int)group);
         }

@@ -462,8 +462,7 @@ namespace HoneyMod
                 return false;
             }
 
-            GenericSkill[] skills = body.GetComponents<GenericSkill>();
-            foreach (GenericSkill skill in skills)
+            foreach (GenericSkill skill in body.GetComponents<GenericSkill>())
             {
                 if (skill.skillName == PassiveSlotName)
                 {
@@ -623,11 +622,10 @@ namespace HoneyMod
             // that same shot.
             if (base.isAuthority)
             {
-                Vector3 velocity = aimRay.direction;
                 ProjectileManager.instance.FireProjectile(
                     HoneyPlugin.BananaTossProjectile,
                     aimRay.origin,
-                    Util.QuaternionSafeLookRotation(velocity),
+                    Util.QuaternionSafeLookRotation(aimRay.direction),
                     base.gameObject,
                     DamageCoefficient * damageStat,
                     100f,
