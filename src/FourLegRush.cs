@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace HoneyMod
 {
-    // ----- Primary: four-leg dash that bulldozes everything it runs into -----
+    // ----- Utility: four-leg dash that bulldozes everything it runs into -----
     public class FourLegRush : EntityStates.BaseSkillState
     {
         public static float Duration = 1.2f;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace HoneyMod
 {
-    // ----- Special: slam at the feet; boom on impact -----
+    // ----- Secondary: slam at the feet; boom on impact -----
     public class GroundPound : EntityStates.BaseSkillState
     {
         public static float DamageCoefficient = 4f;   // big chunk on the slam

@@ -61,7 +61,7 @@ namespace HoneyMod
         public bool EyeGlow;
         public HoneyGroup Groups;
 
-        // Minimap icon colours, N/E/S/W
+        // Skin icon colours, N/E/S/W
         public Color IconTop, IconRight, IconBottom, IconLeft;
 
         /// <summary>

@@ -243,7 +243,7 @@ namespace HoneyMod
             if (this.controller && this.controller.owner)
                 search.FilterOutGameObject(this.controller.owner);
 
-            HurtBox nearestOverall = null;
+            HurtBox bestGrounded = null;
             foreach (HurtBox candidate in search.GetResults())
             {
                 if (!candidate || !candidate.healthComponent || this.hitThisPass.Contains(candidate.healthComponent))
@@ -255,11 +255,11 @@ namespace HoneyMod
                 if (IsAirborne(candidate.healthComponent))
                     return candidate;
 
-                if (!nearestOverall)
-                    nearestOverall = candidate;
+                if (!bestGrounded)
+                    bestGrounded = candidate;
             }
             // Nothing airborne — settle for the best-aligned grounded target in the cone.
-            return nearestOverall;
+            return bestGrounded;
         }
 
         /// <summary>
