@@ -25,6 +25,14 @@ namespace HoneyMod.Tests
             EffectComponent blast = Assert.Single(Live<EffectComponent>());
             Assert.InRange(blast.transform.position.z, 7.5f, 9.2f);
             Assert.Equal(4f, blast.effectData.scale);
+            // At 12 m the banana touches the enemy in the step it comes within 1.6 m: still one burst.
+            Object.DestroyImmediate(enemy.gameObject);
+            hits.Clear();
+            Enemy(0f, 12f);
+            Seconds(0.3f);
+            Assert.True(game.Press("primary"));
+            Seconds(0.3f);
+            Assert.Equal(38.4f, Assert.Single(hits).damageDealt, 3);
         }
 
         [Fact]

@@ -136,9 +136,17 @@ namespace RoR2.Projectile
         private void FixedUpdate()
         {
             age += Time.fixedDeltaTime;
-            if (!impacted && Touches()) impacted = true;
             if (impacted) impactAge += Time.fixedDeltaTime;
             if (age >= lifetime || (impacted && (!timerAfterImpact || impactAge >= lifetimeAfterImpact))) Detonate();
+        }
+
+        /// <summary>
+        /// A touch counts once the bodies have moved, where the engine reports a collision; with
+        /// no timer after impact, the blast comes in that step.
+        /// </summary>
+        private void OnPhysicsStep()
+        {
+            if (!impacted && (impacted = Touches()) && !timerAfterImpact) Detonate();
             lastPosition = transform.position;
         }
 

@@ -291,8 +291,9 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>
-        /// Advances the world frames fixed steps; each runs FixedUpdate, physics, Update and
-        /// LateUpdate, then the destroys asked for during the frame.
+        /// Advances the world frames fixed steps; each runs FixedUpdate, physics and then
+        /// OnPhysicsStep, where the engine reports collisions, Update and LateUpdate, then the
+        /// destroys asked for during the frame.
         /// </summary>
         public static void Step(int frames)
         {
@@ -300,6 +301,7 @@ namespace UnityEngine
             {
                 Broadcast("FixedUpdate");
                 Physics.Simulate(Time.fixedDeltaTime);
+                Broadcast("OnPhysicsStep");
                 Broadcast("Update");
                 Broadcast("LateUpdate");
                 while (DestroyQueue.Count > 0)
