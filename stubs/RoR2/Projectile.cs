@@ -137,7 +137,7 @@ namespace RoR2.Projectile
         {
             age += Time.fixedDeltaTime;
             if (impacted) impactAge += Time.fixedDeltaTime;
-            if (age >= lifetime || (impacted && (!timerAfterImpact || impactAge >= lifetimeAfterImpact))) Detonate();
+            if (age >= lifetime || (impacted && impactAge >= lifetimeAfterImpact)) Detonate();
         }
 
         /// <summary>
